@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using System.Threading;
 using MqttLib;
 using TouchScript.InputSources;
@@ -15,7 +14,8 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Builds the scene "Main" through the example, as the program does, and waits until its content is in.
+/// Builds the scene "Main" through the example, as the program does, and waits until its content is in
+/// and the panels are ready.
 /// </summary>
 public abstract class SceneTest
 {
@@ -30,13 +30,8 @@ public abstract class SceneTest
         Console.SetOut(log);
         Host.Frame(0);
         Until(() => Info.Instance.LI_Info.Count > 0 && Info.Instance.LI_Info.All(e => e.Cover != null));
-    }
-
-    /// <summary>Frames of step 0: a scene loaded in the first is awake after the second.</summary>
-    protected static void Frames(int count)
-    {
-        for (int i = 0; i < count; i++)
-            Host.Frame(0);
+        // The panels' closing at start is over.
+        Run(1.1f);
     }
 
     protected static Main main => Main.Instance;
@@ -62,10 +57,12 @@ public abstract class SceneTest
             Host.Frame(0.05f);
     }
 
+    /// <summary>The first tile that shows from now on.</summary>
     protected static Pic ShownTile()
     {
-        Run(9, () => MainScene.Tiles.Any(t => t.transform.localScale.x > 0));
-        return MainScene.Tiles.First(t => t.transform.localScale.x > 0);
+        Pic[] hidden = MainScene.Tiles.Where(t => t.transform.localScale.x == 0).ToArray();
+        Run(9, () => hidden.Any(t => t.transform.localScale.x > 0));
+        return hidden.First(t => t.transform.localScale.x > 0);
     }
 
     protected static void Send(string topic, string payload) =>
@@ -77,7 +74,7 @@ public abstract class SceneTest
         Host.Frame(0);
     }
 
-    protected int Count(string text) => Regex.Matches(log.ToString(), Regex.Escape(text)).Count;
+    protected int Count(string text) => log.ToString().Split(text).Length - 1;
 }
 
 public class JobTests : SceneTest
@@ -121,7 +118,6 @@ public class JobTests : SceneTest
     [Fact]
     public void TouchOpensTheZonesPanelUntilItClosesItself()
     {
-        Run(1.1f);
         Pic tile = ShownTile();
         int zone = (int)(tile.transform.localPosition.x / 640);
         UnityEngine.Object.FindObjectOfType<TuioInput>().AddCursor(tile.transform.localPosition.x / 3840, 1 - tile.transform.localPosition.y / 1080);
@@ -150,14 +146,17 @@ public class JobTests : SceneTest
         Press(KeyCode.Q);
         Assert.All(main.G_ChangeLine, line => Assert.True(line.activeSelf));
         Assert.Equal(Color.green, main.G_ChangeLine[0].GetComponent<Image>().color);
-        Host.Hold(KeyCode.D, true);
-        float from = Time.time;
-        Run(1);
-        Host.Hold(KeyCode.D, false);
-        float moved = (Time.time - from) * 100;
-        Assert.Equal(start + moved, main.G_ChangeLine[0].transform.localPosition.x, 2);
-        string saved = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "LocalSetting.json"));
-        Assert.Equal(start + moved, System.Text.Json.JsonDocument.Parse(saved).RootElement.GetProperty("f_Line")[0].GetSingle(), 2);
+        foreach (KeyCode key in new[] { KeyCode.D, KeyCode.A })
+        {
+            float from = Time.time, before = setting.f_Line[0];
+            Host.Hold(key, true);
+            Run(1);
+            Host.Hold(key, false);
+            float expected = before + (key == KeyCode.D ? 100 : -100) * (Time.time - from);
+            Assert.Equal(expected, main.G_ChangeLine[0].transform.localPosition.x, 2);
+            string saved = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "LocalSetting.json"));
+            Assert.Equal(expected, System.Text.Json.JsonDocument.Parse(saved).RootElement.GetProperty("f_Line")[0].GetSingle(), 2);
+        }
         Press(KeyCode.Q);
         Assert.Equal(Color.red, main.G_ChangeLine[0].GetComponent<Image>().color);
         Assert.Equal(Color.green, main.G_ChangeLine[1].GetComponent<Image>().color);
@@ -214,6 +213,7 @@ public class JobTests : SceneTest
     {
         Panel(0).OpenUI("0");
         Run(3);
+        Assert.True(Panel(0).b_Show);
         Send("content/show", "{\"title\":\"City God Temple\",\"cover_url\":\"http://localhost:8080/cover1.png\"}");
         Until(() => main.b_Open);
         Run(5.5f);
@@ -229,6 +229,7 @@ public class JobTests : SceneTest
         for (int i = 0; i < 6; i++)
             Panel(i).OpenUI("0");
         Run(3);
+        Assert.All(main.G_UI, ui => Assert.True(ui.GetComponent<UIManager>().b_Show));
         Send("pano/closeAllShow", string.Empty);
         Until(() => Panel(5).b_Ani);
         Run(1.1f);
@@ -286,7 +287,8 @@ public class JobTests : SceneTest
         Send("pano/close", string.Empty);
         Until(() => main.S_State == Main.State.Idle);
         SceneManager.LoadScene("Main");
-        Frames(2);
+        Host.Frame(0);
+        Host.Frame(0);
         Assert.Equal(1, Count("Client disconnected"));
         Host.Quit();
         Assert.Equal(2, Count("Client disconnected"));

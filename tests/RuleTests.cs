@@ -29,6 +29,17 @@ public class RuleTests : SceneTest
     }
 
     [Fact]
+    public void PanelShowsQrAndMoreDotsOnlyWhenTheEntryHasThem()
+    {
+        Panel(0).OpenUI("1");
+        Panel(1).OpenUI("2");
+        Run(2.5f);
+        Assert.True(Panel(0).G_QR.activeSelf && Panel(0).G_More.activeSelf && Panel(0).G_MoreDot.activeSelf);
+        Assert.NotNull(Panel(0).G_QR.GetComponent<RawImage>().texture);
+        Assert.False(Panel(1).G_QR.activeSelf || Panel(1).G_More.activeSelf || Panel(1).G_MoreDot.activeSelf);
+    }
+
+    [Fact]
     public void FieldOfViewStaysWithin50And70AndOnlyInPano()
     {
         Camera camera = main.T_PanoCamera.GetComponent<Camera>();
@@ -52,10 +63,7 @@ public class RuleTests : SceneTest
         foreach (string colour in new[] { "0x11223344", "#55667788" })
         {
             setting.s_TitleBGColor = new[] { colour };
-            Pic[] waiting = MainScene.Tiles.Where(t => t.transform.localScale.x == 0).ToArray();
-            Run(9, () => waiting.Any(t => t.transform.localScale.x > 0));
-            Color shown = waiting.First(t => t.transform.localScale.x > 0).G_TitleBG.GetComponent<Image>().color;
-            Assert.Equal(Color32(colour), shown);
+            Assert.Equal(Color32(colour), ShownTile().G_TitleBG.GetComponent<Image>().color);
         }
         setting.s_TitleBGColor = colours;
     }
@@ -70,10 +78,10 @@ public class RuleTests : SceneTest
     public void SecondShowIsDroppedWhileOneRuns()
     {
         main.OpenAllUI("http://localhost:8080/cover2.png");
-        Run(1);
+        Run(5.5f);
         main.OpenAllUI("http://localhost:8080/cover0.png");
-        Run(6);
-        Assert.All(main.G_UI, ui => Assert.Equal(2, ui.GetComponent<UIManager>().i_Index));
+        Run(6.5f);
+        Assert.All(main.G_UI, ui => Assert.True(ui.GetComponent<UIManager>().b_Show && ui.GetComponent<UIManager>().i_Index == 2));
     }
 
     [Fact]
@@ -81,14 +89,17 @@ public class RuleTests : SceneTest
     {
         Main first = main;
         first.Re();
-        Frames(2);
+        Host.Frame(0);
+        Host.Frame(0);
         Main second = main;
         Assert.NotSame(first, second);
         first.Re();
-        Frames(2);
+        Host.Frame(0);
+        Host.Frame(0);
         Assert.Same(second, main);
         second.Re();
-        Frames(2);
+        Host.Frame(0);
+        Host.Frame(0);
         Assert.NotSame(second, main);
     }
 
