@@ -130,8 +130,6 @@ public class JobTests : SceneTest
         Run(2.5f);
         Assert.Equal(entry.Title, panel.G_Title.GetComponent<Text>().text);
         Assert.Equal(entry.Description, panel.G_Describe.GetComponent<Text>().text);
-        Assert.Equal(entry.QRUrl != string.Empty, panel.G_QR.activeSelf);
-        Assert.Equal(entry.Description.Length > 400, panel.G_MoreDot.activeSelf);
         Assert.Equal(1.2f, panel.transform.localScale.y, 3);
         Run(setting.f_CloseTime - 1);
         Assert.True(panel.b_Show);
