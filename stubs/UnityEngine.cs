@@ -204,7 +204,7 @@ namespace UnityEngine
     public static class Random
     {
         static readonly System.Random random = new System.Random();
-        public static float Range(float min, float max) => min + (float)random.NextDouble() * (max - min);
+        public static float Range(float min, float max) => min + random.Next(0x1000001) / (float)0x1000000 * (max - min);
         public static int Range(int min, int max) => random.Next(min, max);
     }
 
@@ -321,7 +321,7 @@ namespace UnityEngine
             else Input.held.Remove(key);
         }
 
-        internal static IEnumerable<GameObject> Active() => objects.Where(g => g.activeInHierarchy).ToList();
+        internal static IEnumerable<GameObject> Active() => objects.Where(g => g.activeInHierarchy);
         static List<MonoBehaviour> Behaviours() => Active().SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
 
         static void Call(IEnumerable<MonoBehaviour> behaviours, string method)
