@@ -38,8 +38,9 @@ while (true)
                 Host.KeyDown(Enum.Parse<KeyCode>(w[1]));
                 break;
             case "hold":
-                holds[Enum.Parse<KeyCode>(xy[0])] = now + double.Parse(xy[1], CultureInfo.InvariantCulture);
-                Host.Hold(Enum.Parse<KeyCode>(xy[0]), true);
+                KeyCode held = Enum.Parse<KeyCode>(xy[0]);
+                holds[held] = now + double.Parse(xy[1], CultureInfo.InvariantCulture);
+                Host.Hold(held, true);
                 break;
             case "touch":
                 UnityEngine.Object.FindObjectOfType<TuioInput>().AddCursor(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
