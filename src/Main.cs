@@ -136,7 +136,7 @@ public class Main : MonoBehaviour
                     {
                         G_ChangeLine[i].SetActive(false);
                     }
-                    G_ChangeLine[i_DebugLine].GetComponent<Image>().color = Color.green;
+                    G_ChangeLine[i_DebugLine].GetComponent<Image>().color = Color.red;
                     i_DebugLine = 0;
                     b_Debug = false;
 

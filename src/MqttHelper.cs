@@ -10,7 +10,8 @@ using UnityEngine;
 public class MqttHelper : MonoBehaviour
 {
     private IMqtt _client;
-    private bool isInvoke;
+    // Volatile: set on the client thread after data and topic, cleared in Update once they are read.
+    private volatile bool isInvoke;
     private string data;
     private string topic;
 
@@ -73,38 +74,45 @@ public class MqttHelper : MonoBehaviour
         if (isInvoke)
         {
             print("Get " + data);
-            switch (topic)
+            try
             {
-                case "braranor/270/flyput/open":
-                    // The raw JSON is passed to PanoRotate, which matches none of its commands and
-                    // only reapplies the angles.
-                    Main.Instance.PanoRotate(data);
-                    MqttSender.File file = JsonUtility.FromJson<MqttSender.File>(data);
-                    Info.Instance.DownLoadPano(file.path);
-                    break;
-                case "braranor/270/flyput/control":
-                    MqttSender.CtrlOrder order = JsonUtility.FromJson<MqttSender.CtrlOrder>(data);
-                    // Enum values are sent by name, so frame 0 gives "0" and dir Up gives "Up";
-                    // "1" and "-1" only arise from frame.
-                    Main.Instance.PanoRotate(order.frame.ToString());
-                    Main.Instance.PanoRotate(order.dir.ToString());
-                    break;
-                case "braranor/270/flyput/pano/close":
-                    Main.Instance.ClosePano();
-                    break;
-                case "braranor/270/flyput/content/show":
-                    JsonData showData = JsonMapper.ToObject(data);
-                    Main.Instance.OpenAllUI(showData["cover_url"].ToString());
-                    break;
-                case "braranor/270/flyput/pano/closeAllShow":
-                    Main.Instance.CloseAllUI();
-                    break;
-                case "braranor/270/flyput/content/change":
-                    print("RE" + data);
-                    Main.Instance.Re();
-                    break;
+                switch (topic)
+                {
+                    case "braranor/270/flyput/open":
+                        // The raw JSON is passed to PanoRotate, which matches none of its commands and
+                        // only reapplies the angles.
+                        Main.Instance.PanoRotate(data);
+                        MqttSender.File file = JsonUtility.FromJson<MqttSender.File>(data);
+                        Info.Instance.DownLoadPano(file.path);
+                        break;
+                    case "braranor/270/flyput/control":
+                        MqttSender.CtrlOrder order = JsonUtility.FromJson<MqttSender.CtrlOrder>(data);
+                        // Enum values are sent by name, so frame 0 gives "0" and dir Up gives "Up";
+                        // "1" and "-1" only arise from frame.
+                        Main.Instance.PanoRotate(order.frame.ToString());
+                        Main.Instance.PanoRotate(order.dir.ToString());
+                        break;
+                    case "braranor/270/flyput/pano/close":
+                        Main.Instance.ClosePano();
+                        break;
+                    case "braranor/270/flyput/content/show":
+                        JsonData showData = JsonMapper.ToObject(data);
+                        Main.Instance.OpenAllUI(showData["cover_url"].ToString());
+                        break;
+                    case "braranor/270/flyput/pano/closeAllShow":
+                        Main.Instance.CloseAllUI();
+                        break;
+                    case "braranor/270/flyput/content/change":
+                        print("RE" + data);
+                        Main.Instance.Re();
+                        break;
+                }
             }
-            isInvoke = false;
+            finally
+            {
+                // Also after a message that fails to parse, so the next one is handled.
+                isInvoke = false;
+            }
         }
     }
 

@@ -212,6 +212,8 @@ public class JobTests : SceneTest
         Panel(0).OpenUI("0");
         Run(3);
         Assert.True(Panel(0).b_Show);
+        Send("content/show", "{}");
+        Until(() => Count("Get {}") > 0);
         Send("content/show", "{\"title\":\"City God Temple\",\"cover_url\":\"http://localhost:8080/cover1.png\"}");
         Until(() => main.b_Open);
         Run(5.5f);
