@@ -162,33 +162,33 @@ public class Main : MonoBehaviour
     /// Each command moves 5 degrees; "1" zooms in and "-1" zooms out one degree, with field of view
     /// limited to the 50 to 70 range. Other strings only reapply the current angles.
     /// </summary>
-    public void PanoRotate(string q)
+    public void PanoRotate(string command)
     {
         if (S_State == State.Pano)
         {
-            if (q == "Up")
+            if (command == "Up")
             {
                 f_PanoCameraX -= 5;
             }
-            if (q == "Down")
+            if (command == "Down")
             {
                 f_PanoCameraX += 5;
             }
-            if (q == "Left")
+            if (command == "Left")
             {
                 f_PanoCameraY -= 5;
             }
-            if (q == "Right")
+            if (command == "Right")
             {
                 f_PanoCameraY += 5;
             }
             // The limit is checked before the step, so field of view never goes past 70 or under
             // 50.
-            if (q == "-1" && T_PanoCamera.GetComponent<Camera>().fieldOfView < 70)
+            if (command == "-1" && T_PanoCamera.GetComponent<Camera>().fieldOfView < 70)
             {
                 T_PanoCamera.GetComponent<Camera>().fieldOfView += 1;
             }
-            if (q == "1" && T_PanoCamera.GetComponent<Camera>().fieldOfView > 50)
+            if (command == "1" && T_PanoCamera.GetComponent<Camera>().fieldOfView > 50)
             {
                 T_PanoCamera.GetComponent<Camera>().fieldOfView -= 1;
             }
@@ -208,40 +208,40 @@ public class Main : MonoBehaviour
     /// Odd and even lines bound each zone: a tile between f_Line[1] and f_Line[2], for example,
     /// falls through every branch and opens panel 0.
     /// </summary>
-    public void OpenUI(Transform q)
+    public void OpenUI(Transform tile)
     {
-        int a = 0;
-        if (q.localPosition.x < LocalSetting.Default.f_Line[1])
+        int zone = 0;
+        if (tile.localPosition.x < LocalSetting.Default.f_Line[1])
         {
-            a = 0;
+            zone = 0;
         }
-        else if (q.localPosition.x >= LocalSetting.Default.f_Line[2] && q.localPosition.x < LocalSetting.Default.f_Line[3])
+        else if (tile.localPosition.x >= LocalSetting.Default.f_Line[2] && tile.localPosition.x < LocalSetting.Default.f_Line[3])
         {
-            a = 1;
+            zone = 1;
         }
-        else if (q.localPosition.x >= LocalSetting.Default.f_Line[4] && q.localPosition.x < LocalSetting.Default.f_Line[5])
+        else if (tile.localPosition.x >= LocalSetting.Default.f_Line[4] && tile.localPosition.x < LocalSetting.Default.f_Line[5])
         {
-            a = 2;
+            zone = 2;
         }
-        else if (q.localPosition.x >= LocalSetting.Default.f_Line[6] && q.localPosition.x < LocalSetting.Default.f_Line[7])
+        else if (tile.localPosition.x >= LocalSetting.Default.f_Line[6] && tile.localPosition.x < LocalSetting.Default.f_Line[7])
         {
-            a = 3;
+            zone = 3;
         }
-        else if (q.localPosition.x >= LocalSetting.Default.f_Line[8] && q.localPosition.x < LocalSetting.Default.f_Line[9])
+        else if (tile.localPosition.x >= LocalSetting.Default.f_Line[8] && tile.localPosition.x < LocalSetting.Default.f_Line[9])
         {
-            a = 4;
+            zone = 4;
         }
-        else if (q.localPosition.x >= LocalSetting.Default.f_Line[10])
+        else if (tile.localPosition.x >= LocalSetting.Default.f_Line[10])
         {
-            a = 5;
+            zone = 5;
         }
-        if (!b_Active[a])
+        if (!b_Active[zone])
         {
-            b_Active[a] = true;
+            b_Active[zone] = true;
 
             // The tile's name is its index into Info.LI_Info, set in Pic.Reset.
-            G_UI[a].GetComponent<UIManager>().OpenUI(q.name);
-            G_UI[a].SetActive(true);
+            G_UI[zone].GetComponent<UIManager>().OpenUI(tile.name);
+            G_UI[zone].SetActive(true);
 
         }
     }
@@ -297,7 +297,7 @@ public class Main : MonoBehaviour
     /// <summary>
     /// b_Re is never reset here, so the reload runs only once per scene instance.
     /// </summary>
-    public void Re()
+    public void Reload()
     {
         if (!b_Re)
         {

@@ -104,7 +104,7 @@ public class MqttHelper : MonoBehaviour
                         break;
                     case "braranor/270/flyput/content/change":
                         print("RE" + data);
-                        Main.Instance.Re();
+                        Main.Instance.Reload();
                         break;
                 }
             }

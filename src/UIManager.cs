@@ -71,12 +71,12 @@ public class UIManager : MonoBehaviour
         }
     }
 
-    public void OpenUI(string q)
+    public void OpenUI(string index)
     {
-        StartCoroutine(OpenAni(q));
+        StartCoroutine(OpenAni(index));
     }
 
-    IEnumerator OpenAni(string q)
+    IEnumerator OpenAni(string index)
     {
         // Ignored while animating or already shown, so a second touch neither restarts the panel
         // nor resets its timer.
@@ -84,8 +84,8 @@ public class UIManager : MonoBehaviour
         {
             b_Ani = true;
             b_Show = true;
-            // q must be a numeric index into Info.LI_Info.
-            i_Index = Convert.ToInt32(q);
+            // index must be a number: a position in Info.LI_Info.
+            i_Index = Convert.ToInt32(index);
             G_Cover.GetComponent<Image>().sprite = Info.Instance.LI_Info[i_Index].Cover;
             G_Title.GetComponent<Text>().text = Info.Instance.LI_Info[i_Index].Title;
             G_Describe.GetComponent<Text>().text = Info.Instance.LI_Info[i_Index].Description;

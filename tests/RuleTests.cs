@@ -88,16 +88,16 @@ public class RuleTests : SceneTest
     public void ReloadRunsOncePerScene()
     {
         Main first = main;
-        first.Re();
+        first.Reload();
         Host.Frame(0);
         Host.Frame(0);
         Main second = main;
         Assert.NotSame(first, second);
-        first.Re();
+        first.Reload();
         Host.Frame(0);
         Host.Frame(0);
         Assert.Same(second, main);
-        second.Re();
+        second.Reload();
         Host.Frame(0);
         Host.Frame(0);
         Assert.NotSame(second, main);
