@@ -19,9 +19,9 @@ public class MqttHelper : MonoBehaviour
     {
 
         _client = MqttClientFactory.CreateClient(LocalSetting.Default.s_MQTTPath, Guid.NewGuid().ToString(), "MQTT_USERNAME", "MQTT_PASSWORD", null);
-        _client.Connected += new ConnectionDelegate(_client_Connected);
-        _client.ConnectionLost += new ConnectionDelegate(_client_ConnectionLost);
-        _client.PublishArrived += new PublishArrivedDelegate(_client_PublishArrived);
+        _client.Connected += _client_Connected;
+        _client.ConnectionLost += _client_ConnectionLost;
+        _client.PublishArrived += _client_PublishArrived;
         Debug.Log("Client connecting\n");
         // Subscription happens in _client_Connected, so it is redone after every reconnect.
         _client.Connect(true);

@@ -59,11 +59,11 @@ public class Pic : MonoBehaviour
             transform.localScale = Vector3.zero;
             GetComponent<CanvasGroup>().alpha = 0;
             // Throws when LI_Info is empty, since Random.Range(0, 0) returns 0.
-            int R = UnityEngine.Random.Range(0, Info.Instance.LI_Info.Count);
+            int index = UnityEngine.Random.Range(0, Info.Instance.LI_Info.Count);
             // The index is stored as the object name; Main.OpenUI passes the name to UIManager.
-            transform.name = R + string.Empty;
-            G_Img.GetComponent<Image>().sprite = Info.Instance.LI_Info[Convert.ToInt32(transform.name)].Cover;
-            G_Title.GetComponent<Text>().text = Info.Instance.LI_Info[Convert.ToInt32(transform.name)].Title;
+            transform.name = index + string.Empty;
+            G_Img.GetComponent<Image>().sprite = Info.Instance.LI_Info[index].Cover;
+            G_Title.GetComponent<Text>().text = Info.Instance.LI_Info[index].Title;
             // Moves the tile to the back of its siblings.
             transform.SetSiblingIndex(0);
             // Colours must be eight hex digits in RRGGBBAA order, with an optional "0x" or "#"
