@@ -87,8 +87,8 @@ public class MqttHelper : MonoBehaviour
                         break;
                     case "braranor/270/flyput/control":
                         MqttSender.CtrlOrder order = JsonUtility.FromJson<MqttSender.CtrlOrder>(data);
-                        // Enum values are sent by name, so frame 0 gives "0" and dir Up gives "Up";
-                        // "1" and "-1" only arise from frame.
+                        // dir arrives as its number and ToString gives its name, so frame 0 gives "0"
+                        // and dir Up gives "Up"; "1" and "-1" only arise from frame.
                         Main.Instance.PanoRotate(order.frame.ToString());
                         Main.Instance.PanoRotate(order.dir.ToString());
                         break;

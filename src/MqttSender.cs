@@ -93,8 +93,8 @@ public class MqttSender : MonoBehaviour
                 c.frame = 0;
                 break;
         }
-        // Unlike the File type, JsonUtility writes dir as its int value here, so FileType and
-        // Direction numbering must stay as listed.
+        // Like the File type, dir is written as its int value, so FileType and Direction
+        // numbering must stay as listed.
         string json = JsonUtility.ToJson(c);
         mh.Publish("braranor/270/flyput/control", json);
 
