@@ -30,25 +30,25 @@ while (true)
     double now = clock.Elapsed.TotalSeconds;
     while (commands.TryTake(out string command))
     {
-        string[] w = command.Split(' ', 2);
-        string[] xy = w.Length > 1 ? w[1].Split(' ') : new string[0];
-        switch (w[0])
+        string[] parts = command.Split(' ', 2);
+        string[] arguments = parts.Length > 1 ? parts[1].Split(' ') : new string[0];
+        switch (parts[0])
         {
             case "key":
-                Host.KeyDown(Enum.Parse<KeyCode>(w[1]));
+                Host.KeyDown(Enum.Parse<KeyCode>(parts[1]));
                 break;
             case "hold":
-                KeyCode held = Enum.Parse<KeyCode>(xy[0]);
-                holds[held] = now + double.Parse(xy[1], CultureInfo.InvariantCulture);
+                KeyCode held = Enum.Parse<KeyCode>(arguments[0]);
+                holds[held] = now + double.Parse(arguments[1], CultureInfo.InvariantCulture);
                 Host.Hold(held, true);
                 break;
             case "touch":
-                UnityEngine.Object.FindObjectOfType<TuioInput>().AddCursor(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
+                UnityEngine.Object.FindObjectOfType<TuioInput>().AddCursor(float.Parse(arguments[0], CultureInfo.InvariantCulture), float.Parse(arguments[1], CultureInfo.InvariantCulture));
                 break;
             case "click":
                 MqttSender sender = UnityEngine.Object.FindObjectOfType<MqttSender>();
-                GameObject button = new GameObject(w[1]);
-                if (w[1] == "Video" || w[1] == "Picture")
+                GameObject button = new GameObject(parts[1]);
+                if (parts[1] == "Video" || parts[1] == "Picture")
                     sender.ChangeFile(button);
                 else
                     sender.Ctrl(button);

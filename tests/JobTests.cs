@@ -82,7 +82,7 @@ public class JobTests : SceneTest
     [Fact]
     public void StartUpPlacesLinesShowsTouchPointsAndSetsTheRemapper()
     {
-        for (int i = 0; i < 12; i++)
+        for (int i = 0; i < main.G_ChangeLine.Length; i++)
             Assert.Equal(setting.f_Line[i], main.G_ChangeLine[i].transform.localPosition.x);
         Assert.Equal(setting.b_TuioShowPoint, main.G_Touch.activeSelf);
         ICoordinatesRemapper remapper = UnityEngine.Object.FindObjectOfType<TuioInput>().CoordinatesRemapper;
@@ -120,7 +120,7 @@ public class JobTests : SceneTest
     {
         Pic tile = ShownTile();
         int zone = (int)(tile.transform.localPosition.x / 640);
-        UnityEngine.Object.FindObjectOfType<TuioInput>().AddCursor(tile.transform.localPosition.x / 3840, 1 - tile.transform.localPosition.y / 1080);
+        UnityEngine.Object.FindObjectOfType<TuioInput>().AddCursor(tile.transform.localPosition.x / Main.maxWidth, 1 - tile.transform.localPosition.y / Screen.height);
         UIManager panel = Panel(zone);
         Info.Entry entry = Info.Instance.LI_Info[int.Parse(tile.name)];
         Assert.True(panel.b_Show && main.b_Active[zone]);
@@ -158,7 +158,7 @@ public class JobTests : SceneTest
         Press(KeyCode.Q);
         Assert.Equal(Color.red, main.G_ChangeLine[0].GetComponent<Image>().color);
         Assert.Equal(Color.green, main.G_ChangeLine[1].GetComponent<Image>().color);
-        for (int i = 1; i < 12; i++)
+        for (int i = 1; i < main.G_ChangeLine.Length; i++)
             Press(KeyCode.Q);
         Assert.All(main.G_ChangeLine, line => Assert.False(line.activeSelf));
         Assert.False(main.b_Debug);
@@ -219,14 +219,14 @@ public class JobTests : SceneTest
         Run(5.5f);
         Assert.False(Panel(0).b_Show);
         Run(1);
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < main.G_UI.Length; i++)
             Assert.True(Panel(i).b_Show && Panel(i).i_Index == 1 && main.b_Active[i]);
     }
 
     [Fact]
     public void CloseAllShowClosesEveryPanel()
     {
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < main.G_UI.Length; i++)
             Panel(i).OpenUI("0");
         Run(3);
         Assert.All(main.G_UI, ui => Assert.True(ui.GetComponent<UIManager>().b_Show));

@@ -63,12 +63,12 @@ public class RuleTests : SceneTest
         foreach (string colour in new[] { "0x11223344", "#55667788" })
         {
             setting.s_TitleBGColor = new[] { colour };
-            Assert.Equal(Color32(colour), ShownTile().G_TitleBG.GetComponent<Image>().color);
+            Assert.Equal(FromHex(colour), ShownTile().G_TitleBG.GetComponent<Image>().color);
         }
         setting.s_TitleBGColor = colours;
     }
 
-    static Color Color32(string hex)
+    static Color FromHex(string hex)
     {
         byte[] b = System.Convert.FromHexString(hex.Substring(hex.Length - 8));
         return new Color32(b[0], b[1], b[2], b[3]);
